@@ -14,6 +14,9 @@ namespace ThreadPoolDemo
 				// The event is created signaled, so it must be reset before Main waits; otherwise
 				// wait() would return at once.
 				ev.Reset();
+				// Each job adds one to the shared count when it is created, before Main queues it;
+				// callbackHandler takes one off on report.
+				Interlocked.Increment(ref refCount_);
 				rand_ = new System.Random();
 			}
 		}
@@ -25,12 +28,9 @@ namespace ThreadPoolDemo
 		//Callback Method
 		private void threadProc(Object message)
 		{   // thread start method
-			// Each job adds one to the shared count on start; callbackHandler takes one off on
-			// report.
-			Interlocked.Increment(ref refCount_);
 			int num;
 
-			lock(this)
+			lock(typeof(TPDemo))
 			{
 				// Next(9) yields 0..8, so a job takes 1 to 9 steps, which is 0.5 to 4.5 seconds.
 				num = rand_.Next(9) + 1;

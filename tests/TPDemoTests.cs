@@ -10,12 +10,20 @@ namespace ThreadPoolDemo.Tests
 {
 	public class TPDemoTests
 	{
-		// Runs the program as its users start it and checks that Main waits for all three reports.
-		[Fact]
-		public async Task MainExitsAfterAllThreeWorkItemsReport()
+		// Runs the program as its users start it and checks that Main waits for all three reports,
+		// also when a one-thread pool runs the jobs one after another.
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public async Task MainExitsAfterAllThreeWorkItemsReport(bool onePoolThread)
 		{
 			ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
 			start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "TPDemo.dll"));
+			if(onePoolThread)
+			{
+				start.Environment["DOTNET_PROCESSOR_COUNT"] = "1";
+				start.Environment["DOTNET_ThreadPool_ForceMaxWorkerThreads"] = "1";
+			}
 			using(Process process = Process.Start(start))
 			{
 				var output = process.StandardOutput.ReadToEndAsync();
