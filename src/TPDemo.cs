@@ -17,7 +17,7 @@ namespace ThreadPoolDemo
 				// Each job adds one to the shared count when it is created, before Main queues it;
 				// callbackHandler takes one off on report.
 				Interlocked.Increment(ref refCount_);
-				rand_ = new System.Random();
+				rand_ = new Random();
 			}
 		}
 		private static void wait()
